@@ -9,7 +9,7 @@ using S4BOCTILib.Domain.Services;
 using System.Reflection;
 using System.Diagnostics;
 using S4BOCTILib.Domain.Aggregates;
-using CDCOCTILib.Domain.Aggregates;
+using OpenCTILibrary.Domain.Aggregates;
 
 namespace CDCS4B
 {

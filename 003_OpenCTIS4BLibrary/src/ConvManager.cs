@@ -397,6 +397,9 @@ namespace OpenCTIS4BLibrary {
             if (offer_[1].ToString() == "FORWARD") {
               ((AVModality)offer_[0]).EndForward(ar);
             }
+            if (offer_[1].ToString() == "TRANSFER") {
+              ((AVModality)offer_[0]).EndTransfer(ar);
+            }
           } else {
             log.Error("The Call is empty!");
           }
@@ -622,6 +625,7 @@ namespace OpenCTIS4BLibrary {
         if (mc.Conversation.Modalities[ModalityTypes.AudioVideo] != null) {
           object[] callState_ = { mc.Conversation.Modalities[ModalityTypes.AudioVideo], "TRANSFER"};
           try {
+            ((AVModality)mc.Conversation.Modalities[ModalityTypes.AudioVideo]).BeginTransfer(this.lyncClient.ContactManager.GetContactByUri(tel), this.ModalityCallback, callState_);
             result = 0;
           } catch (Exception e) {
             log.Error($"Transferring call {callid} failed.",e);
