@@ -139,7 +139,6 @@ namespace S4BOCTILib
         private void runCommand(OpenCTICommand command)
         {
             string callId = s4bBaseService.SwitchedCallIds.getManagedCallId(command.CallId);
-            OpenCTIObject_Call call = OpenCTIService.getCallByID(command.CallId);
             int result = S4BConst.OK;
             switch (command.Perform)
             {
@@ -159,6 +158,7 @@ namespace S4BOCTILib
                 case OpenCTIBasics.COMMAND_SETUPTRANSFER:
                 case OpenCTIBasics.COMMAND_ONESTEPTRANSFER:
                 case OpenCTIBasics.COMMAND_COMPLETETRANSFER:
+                    OpenCTIObject_Call call = OpenCTIService.getCallByID(command.CallId);
                     if (call != null)
                     {
                         call.IsOnTransfer |= command.Perform == OpenCTIBasics.COMMAND_SETUPTRANSFER;

@@ -30,11 +30,7 @@ namespace S4BOCTILib.Domain.Aggregates
         /// </summary>
         public string getManagedCallId(string octiCallId)
         {
-            foreach (var pair in this.Where(p => p.Value == octiCallId))
-            {
-                return pair.Key;
-            }
-            return octiCallId;
+            return this.FirstOrDefault(p => p.Value == octiCallId).Key ?? octiCallId;
         }
     }
 }
