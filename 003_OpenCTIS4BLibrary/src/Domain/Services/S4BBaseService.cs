@@ -89,12 +89,16 @@ namespace S4BOCTILib.Domain.Services
         }
 
         /// <summary>
-        /// Sets the login and stores it for the user, where the helper reads it.
+        /// Sets the login and stores it for the user, on disk at once, where the helper reads it.
         /// </summary>
         public void storeOCTIUser(string octiUser)
         {
             OCTIUser = octiUser;
-            Registry.SetValue(@"HKEY_CURRENT_USER\" + settingsRegPath, "OCTIUser", octiUser);
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(settingsRegPath))
+            {
+                key.SetValue("OCTIUser", octiUser);
+                key.Flush();
+            }
             log.Info("Login " + octiUser + " stored");
         }
 
