@@ -51,6 +51,7 @@ namespace CDCS4B
             string oldapikey = Program.s4bBaseService.OCTIUser;
             var configForm = new frmLoginData(Program.s4bBaseService);
             configForm.ShowDialog();
+            configForm.Dispose();
             bool changed = oldapikey != Program.s4bBaseService.OCTIUser;
             return changed;
         }
@@ -59,6 +60,7 @@ namespace CDCS4B
         {
             var versionInfoForm = new frmVersionInfo(Program.s4bBaseService);
             versionInfoForm.ShowDialog();
+            versionInfoForm.Dispose();
             return true;
         }
 

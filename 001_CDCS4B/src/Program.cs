@@ -90,10 +90,14 @@ namespace CDCS4B
                     }
 
                     Application.Run(new CustomApplicationContext());
+                    // Keeps the mutex, and so the single-instance check, alive while the tray runs.
+                    GC.KeepAlive(m_Mutex);
 
                     if (restart)
                     {
-                        // Starts a fresh copy of this exe after the tray loop has ended.
+                        // Starts a fresh copy of this exe after the tray loop has ended. The mutex is
+                        // released first, so that the copy does not find it taken.
+                        m_Mutex.ReleaseMutex();
                         System.Diagnostics.Process.Start(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName);
                     }
                 }

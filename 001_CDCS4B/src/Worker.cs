@@ -124,8 +124,10 @@ namespace CDCS4B
                     }
                 }
             }
-            catch (Exception)
-            { }
+            catch (Exception ex)
+            {
+                log.Error(string.Format("Error killing process {0}", processname), ex);
+            }
             return killed;
         }
 

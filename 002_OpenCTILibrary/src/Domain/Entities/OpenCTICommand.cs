@@ -11,6 +11,9 @@ namespace OpenCTILibrary.Domain.Entities
     public class OpenCTICommand
     {
         private static log4net.ILog log = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
+        // One Random for all commands, seeded once, so commands built in quick succession get
+        // different CommandIds.
+        private static readonly Random rnd = new Random();
 
         public int CommandId { get; set; }
         public int Perform   { get; set; }
@@ -29,10 +32,7 @@ namespace OpenCTILibrary.Domain.Entities
 
         public OpenCTICommand()
         {
-            // A fresh Random per instance is seeded from the clock, so commands built in quick
-            // succession can share a CommandId.
-            Random rnd = new Random();
-            CommandId = rnd.Next(99999999);
+            lock (rnd) CommandId = rnd.Next(99999999);
             // Stored in the sortable "s" format, which is local time without a zone, and parsed
             // back in the same format.
             Created   = DateTime.Now.ToString("s");
