@@ -94,6 +94,13 @@ namespace Tests
         }
 
         [Fact]
+        public void LeftClickOnTheIconLeavesTheStarterRunning()
+        {
+            var context = (CustomApplicationContext)FormatterServices.GetUninitializedObject(typeof(CustomApplicationContext));
+            typeof(CustomApplicationContext).GetMethod("notifyIcon_MouseUp", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(context, new object[] { null, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0) });
+        }
+
+        [Fact]
         public void ContactSupportZipsTheLogs()
         {
             string logs = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "CTI Data Connector - S4B Link", "logs");

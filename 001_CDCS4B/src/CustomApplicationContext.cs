@@ -73,9 +73,10 @@ namespace CDCS4B
             if (e.Button == MouseButtons.Left)
             {
                 // Calls NotifyIcon's non-public ShowContextMenu, so a left click opens the same
-                // menu as a right click. This depends on that private method name.
+                // menu as a right click. This depends on that private method name; where it is
+                // missing (Mono), a left click does nothing.
                 var mi = typeof(NotifyIcon).GetMethod("ShowContextMenu", BindingFlags.Instance | BindingFlags.NonPublic);
-                mi.Invoke(notifyIcon, null);
+                mi?.Invoke(notifyIcon, null);
             }
         }
 
