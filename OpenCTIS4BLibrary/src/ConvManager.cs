@@ -114,7 +114,7 @@ namespace OpenCTIS4BLibrary {
                 MngdConv mc = this.managedConversations.getInitConversation();
                 if (mc != null) {
                   mc.Conversation = e.Conversation;
-                  mc.CallState = 10;
+                  mc.CallState = S4BConst.CALLSTATE_RINGING;
                   // Subscribe before AddParticipant so the ParticipantAdded event that starts the
                   // audio connect cannot be missed. Only outgoing calls get this handler.
                   e.Conversation.ParticipantAdded += new EventHandler<ParticipantCollectionChangedEventArgs>(this.Conversation_ParticipantAdded);
@@ -131,11 +131,11 @@ namespace OpenCTIS4BLibrary {
                 log.Debug("Can not invoke the AddPartipiciant! Add an empty conv...");
                 // When the participant cannot be added, the conversation is still registered so it
                 // stays managed.
-                managedConversations.AddConversation(e.Conversation, (string)e.Conversation.Properties[ConversationProperty.Subject], 2);
+                managedConversations.AddConversation(e.Conversation, (string)e.Conversation.Properties[ConversationProperty.Subject], S4BConst.CALLDIRECTION_OUTGOING);
               }
             } else {
                 log.Warn("Inactive Conversation is in AVState not Disconnected?!");
-                managedConversations.AddConversation(e.Conversation, (string)e.Conversation.Properties[ConversationProperty.Subject], 2);
+                managedConversations.AddConversation(e.Conversation, (string)e.Conversation.Properties[ConversationProperty.Subject], S4BConst.CALLDIRECTION_OUTGOING);
             }
             break;
           case (int)ConversationState.Active:
@@ -145,7 +145,7 @@ namespace OpenCTIS4BLibrary {
 
             // Conversations that arrive already active, such as incoming calls, are registered
             // directly.
-            managedConversations.AddConversation(e.Conversation, (string)e.Conversation.Properties[ConversationProperty.Subject], 1);
+            managedConversations.AddConversation(e.Conversation, (string)e.Conversation.Properties[ConversationProperty.Subject], S4BConst.CALLDIRECTION_INCOMING);
 
             break;
           case (int)ConversationState.Parked:
@@ -153,7 +153,7 @@ namespace OpenCTIS4BLibrary {
             log.Debug("Look out for Status changes of this new parked Conversation.");
             e.Conversation.Modalities[ModalityTypes.AudioVideo].ModalityStateChanged += new EventHandler<ModalityStateChangedEventArgs>(this.Modality_StateChanged);
             e.Conversation.StateChanged += new EventHandler<ConversationStateChangedEventArgs>(this.Conversation_StateChanged);
-            managedConversations.AddConversation(e.Conversation, (string)e.Conversation.Properties[ConversationProperty.Subject], 0);
+            managedConversations.AddConversation(e.Conversation, (string)e.Conversation.Properties[ConversationProperty.Subject], S4BConst.CALLDIRECTION_NOTSET);
             break;
           // Terminated and Invalid conversations are neither subscribed nor registered.
           case (int)ConversationState.Terminated:
@@ -177,20 +177,20 @@ namespace OpenCTIS4BLibrary {
     internal void Conversation_ParticipantAdded(Object sender, ParticipantCollectionChangedEventArgs e) {
       // The agent's own participant can also be reported. Only a remote participant triggers
       // BeginConnect, so the connect is started once, after the callee has joined.
-      if (!(e.Participant).IsSelf) {
+      if (!e.Participant.IsSelf) {
         string mngdId = managedConversations.getMngdConvId((Conversation)sender);
         log.Debug($"PartipiciantAdded Event for MngdConv {mngdId}");
 
         if (((Conversation)sender).Modalities[ModalityTypes.AudioVideo].CanInvoke(ModalityAction.Connect)) {
           // The async state carries the modality and an operation name. ModalityCallback uses this
           // pair to call the matching End method.
-          object[] callState_ = { ((Conversation)sender).Modalities[ModalityTypes.AudioVideo], "CONNECT" };
+          object[] asyncState = { ((Conversation)sender).Modalities[ModalityTypes.AudioVideo], "CONNECT" };
           try {
             log.Debug($"BeginConnect for MngdConv {mngdId }...");
 
-            ((Conversation)sender).Modalities[ModalityTypes.AudioVideo].BeginConnect(this.ModalityCallback, callState_);
-          } catch (Exception e_) {
-            throw new Exception("Lync Platform Exception on BeginConnect: " + e_.Message);
+            ((Conversation)sender).Modalities[ModalityTypes.AudioVideo].BeginConnect(this.ModalityCallback, asyncState);
+          } catch (Exception ex) {
+            throw new Exception("Lync Platform Exception on BeginConnect: " + ex.Message);
           }
         } else {
           log.Warn("At PartipiciantAdded Event CONNECT can not be invoked.");
@@ -243,19 +243,19 @@ namespace OpenCTIS4BLibrary {
                 log.Warn("Unhandled ModalityState Transferring!");
                 break;
               case (int)ModalityState.Disconnected: // --------------------------------------------------------------------
-                // CallState 50 is terminal: no modality event moves a conversation out of it. Here
-                // 10 is ringing, 20 connected, 30 held, 40 disconnected and 50 removed. A
-                // Disconnected event moves any live state to 40.
+                // CALLSTATE_TERMINATED is terminal: no modality event moves a conversation out of
+                // it; TERMINATED means removed and HUNGUP disconnected. A Disconnected event moves
+                // any live state to HUNGUP.
                 switch (mc.CallState) {
-                  case 0:
-                  case 5:
-                  case 10:
-                  case 20:
-                  case 30:
-                    mc.CallState = 40;
+                  case S4BConst.CALLSTATE_IDLE:
+                  case S4BConst.CALLSTATE_INIT_CALL:
+                  case S4BConst.CALLSTATE_RINGING:
+                  case S4BConst.CALLSTATE_ACTIVE:
+                  case S4BConst.CALLSTATE_ONHOLD:
+                    mc.CallState = S4BConst.CALLSTATE_HUNGUP;
                     break;
-                  case 40:
-                  case 50:
+                  case S4BConst.CALLSTATE_HUNGUP:
+                  case S4BConst.CALLSTATE_TERMINATED:
                     break;
                   default:
                     log.Error($"There is an unknown State { mc.CallState} in mngd Conv {mc.id}");
@@ -264,18 +264,18 @@ namespace OpenCTIS4BLibrary {
                 break;
               case (int)ModalityState.Connecting: // ----------------------------------------------------------------------
               case (int)ModalityState.Notified:
-                // A Connecting or Notified event sets 10 even from 40, so a disconnected
+                // A Connecting or Notified event sets RINGING even from HUNGUP, so a disconnected
                 // conversation that rings again becomes live again.
                 switch (mc.CallState) {
-                  case 0:
-                  case 5:
-                  case 20:
-                  case 30:
-                  case 40:
-                    mc.CallState = 10;
+                  case S4BConst.CALLSTATE_IDLE:
+                  case S4BConst.CALLSTATE_INIT_CALL:
+                  case S4BConst.CALLSTATE_ACTIVE:
+                  case S4BConst.CALLSTATE_ONHOLD:
+                  case S4BConst.CALLSTATE_HUNGUP:
+                    mc.CallState = S4BConst.CALLSTATE_RINGING;
                     break;
-                  case 10:
-                  case 50:
+                  case S4BConst.CALLSTATE_RINGING:
+                  case S4BConst.CALLSTATE_TERMINATED:
                     break;
                   default:
                     log.Error($"There is an unknown State { mc.CallState} in mngd Conv {mc.id}");
@@ -290,15 +290,15 @@ namespace OpenCTIS4BLibrary {
                 break;
               case (int)ModalityState.Connected: // --------------------------------------------------------------------
                 switch (mc.CallState) {
-                  case 0:
-                  case 5:
-                  case 10:
-                  case 30:
-                  case 40:
-                    mc.CallState = 20;
+                  case S4BConst.CALLSTATE_IDLE:
+                  case S4BConst.CALLSTATE_INIT_CALL:
+                  case S4BConst.CALLSTATE_RINGING:
+                  case S4BConst.CALLSTATE_ONHOLD:
+                  case S4BConst.CALLSTATE_HUNGUP:
+                    mc.CallState = S4BConst.CALLSTATE_ACTIVE;
                     break;
-                  case 20:
-                  case 50:
+                  case S4BConst.CALLSTATE_ACTIVE:
+                  case S4BConst.CALLSTATE_TERMINATED:
                     break;
                   default:
                     log.Error($"There is an unknown State { mc.CallState} in mngd Conv {mc.id}");
@@ -310,15 +310,15 @@ namespace OpenCTIS4BLibrary {
                 break;
               case (int)ModalityState.OnHold: // -------------------------------------------------------------------------
                 switch (mc.CallState) {
-                  case 0:
-                  case 5:
-                  case 10:
-                  case 20:
-                  case 40:
-                    mc.CallState = 30;
+                  case S4BConst.CALLSTATE_IDLE:
+                  case S4BConst.CALLSTATE_INIT_CALL:
+                  case S4BConst.CALLSTATE_RINGING:
+                  case S4BConst.CALLSTATE_ACTIVE:
+                  case S4BConst.CALLSTATE_HUNGUP:
+                    mc.CallState = S4BConst.CALLSTATE_ONHOLD;
                     break;
-                  case 30:
-                  case 50:
+                  case S4BConst.CALLSTATE_ONHOLD:
+                  case S4BConst.CALLSTATE_TERMINATED:
                     break;
                   default:
                     log.Error($"There is an unknown State { mc.CallState} in mngd Conv {mc.id}");
@@ -353,9 +353,9 @@ namespace OpenCTIS4BLibrary {
       MngdConv mc = this.managedConversations.getMngdConvOf(e.Conversation);
       if (mc != null) {
         log.Debug($"Managed Conversation {mc.id} should be removed.");
-        // The entry is not dropped from the managed list here. It is marked 50 with a removal time
-        // and detached from the SDK conversation, which cannot be used after removal.
-        mc.CallState = 50;
+        // The entry is not dropped from the managed list here. It is marked TERMINATED with a
+        // removal time and detached from the SDK conversation, which cannot be used after removal.
+        mc.CallState = S4BConst.CALLSTATE_TERMINATED;
         mc.RemovedAt = DateTime.Now;
         TimeSpan span = DateTime.Now.Subtract(mc.ConversationCreated);
         // The span is measured from conversation creation to removal.
@@ -370,41 +370,41 @@ namespace OpenCTIS4BLibrary {
       log.Debug("ModalityCallback...");
       // AsyncState is always the two-element array built by the Begin callers: the AV modality,
       // then the operation name.
-      object[] offer_ = (object[])ar.AsyncState;
+      object[] asyncState = (object[])ar.AsyncState;
       try {
         if (ar.IsCompleted) {
-          if (offer_[0] != null) {
-            MngdConv mc = managedConversations.getMngdConvOf(((AVModality)((AVModality)offer_[0])).Conversation);
+          if (asyncState[0] != null) {
+            MngdConv mc = managedConversations.getMngdConvOf(((AVModality)asyncState[0]).Conversation);
             if (mc != null) {
-              log.Debug($"Processing {offer_[1].ToString()} callback for {mc.id}...");
+              log.Debug($"Processing {asyncState[1].ToString()} callback for {mc.id}...");
             } else {
-              log.Debug($"Processing {offer_[1].ToString()} callback for unmanaged conversation...");
+              log.Debug($"Processing {asyncState[1].ToString()} callback for unmanaged conversation...");
             }
             // The operation name picks the End call that completes the async operation and raises
             // its failure. A name not listed here completes nothing.
-            if (offer_[1].ToString() == "RETRIEVE") {
-              ((AVModality)offer_[0]).EndRetrieve(ar);
+            if (asyncState[1].ToString() == "RETRIEVE") {
+              ((AVModality)asyncState[0]).EndRetrieve(ar);
             }
-            if (offer_[1].ToString() == "HOLD") {
-              ((AVModality)offer_[0]).EndHold(ar);
+            if (asyncState[1].ToString() == "HOLD") {
+              ((AVModality)asyncState[0]).EndHold(ar);
             }
-            if (offer_[1].ToString() == "CONNECT") {
-              ((AVModality)offer_[0]).EndConnect(ar);
+            if (asyncState[1].ToString() == "CONNECT") {
+              ((AVModality)asyncState[0]).EndConnect(ar);
             }
-            if (offer_[1].ToString() == "DISCONNECT") {
-              ((AVModality)offer_[0]).EndDisconnect(ar);
+            if (asyncState[1].ToString() == "DISCONNECT") {
+              ((AVModality)asyncState[0]).EndDisconnect(ar);
             }
-            if (offer_[1].ToString() == "FORWARD") {
-              ((AVModality)offer_[0]).EndForward(ar);
+            if (asyncState[1].ToString() == "FORWARD") {
+              ((AVModality)asyncState[0]).EndForward(ar);
             }
-            if (offer_[1].ToString() == "TRANSFER") {
-              ((AVModality)offer_[0]).EndTransfer(ar);
+            if (asyncState[1].ToString() == "TRANSFER") {
+              ((AVModality)asyncState[0]).EndTransfer(ar);
             }
           } else {
             log.Error("The Call is empty!");
           }
         } else {
-          log.Debug($"The Call did not complete: {offer_[1].ToString()}");
+          log.Debug($"The Call did not complete: {asyncState[1].ToString()}");
         }
       } catch (LyncClientException lce) {
         log.Error("ModalityCallback failed", lce);
@@ -421,41 +421,41 @@ namespace OpenCTIS4BLibrary {
     /// <param name="uri"></param>
     /// <returns>its CallControlResonse</returns>
     public int MakeCall(string uri) {
-      int result = -1;
+      int result = S4BConst.ERROR_UNHANDLED;
       try {
         if (!string.IsNullOrEmpty(uri)) {
           log.Info($"MakeCall to {uri}...");
           string phoneresource = ConvHelper.FitAsS4BURI(uri);
           bool isItMe = false;
           try {
-            Contact getContact = this.lyncClient.ContactManager.GetContactByUri(phoneresource);
+            Contact contact = this.lyncClient.ContactManager.GetContactByUri(phoneresource);
             // The self-call check compares the Contact objects returned for the target and for the
             // signed-in user. If the lookup throws, isItMe stays false and the call goes ahead.
-            isItMe = (getContact != null && getContact == this.lyncClient.ContactManager.GetContactByUri(UserName));
+            isItMe = (contact != null && contact == this.lyncClient.ContactManager.GetContactByUri(UserName));
           } catch (Exception ex) {
             log.Warn("Detecting a self referencing call failed.",ex );
           }
           if (isItMe) {
             log.Warn($"It seems that you want to call yourself ({phoneresource} --> {UserName}). MakeCall is ignored!");
-            result = -170;
+            result = S4BConst.ERROR_CANNOT_CALL_MYSELF;
           } else {
             //Check if you are having am open Conversation with this Contact, if not, create the new conversation
             if (managedConversations.existsActiveConversationTo(uri)) {
               log.Warn($"There already exists an active Conversation to {uri}. MakeCall will be ignored.");
-              result = 10;
+              result = S4BConst.WARN_ACTIVECONV_ALREADY_EXISTS;
             } else {
-              MngdConv sMngedConv = null;
+              MngdConv mngdConv = null;
               try {
                 // The pending entry must exist before AddConversation, because the
                 // ConversationAdded handler may run at once and looks it up. If AddConversation
                 // throws, the entry is removed so a later conversation cannot claim it. The
-                // rethrow ends in the outer catch as -101.
-                sMngedConv = this.managedConversations.initiateConversationTo(uri);
+                // rethrow ends in the outer catch as ERROR_MAKECALL_FAILED.
+                mngdConv = this.managedConversations.initiateConversationTo(uri);
                 lyncClient.ConversationManager.AddConversation();
-                result = 0;
+                result = S4BConst.OK;
               } catch (Exception) {
-                if (sMngedConv != null) {
-                  this.managedConversations.RemoveMngdConv(sMngedConv);
+                if (mngdConv != null) {
+                  this.managedConversations.RemoveMngdConv(mngdConv);
                 }
                 throw;
               }
@@ -463,12 +463,12 @@ namespace OpenCTIS4BLibrary {
           }
         } else {
           log.Warn($"MakeCall to nothing will be ignored.");
-          result = 11;
+          result = S4BConst.WARN_NO_NUMBER;
         }
       }
       catch (Exception e) {
         log.Error("Error at MakeCall for " + uri, e);
-        result = -101;
+        result = S4BConst.ERROR_MAKECALL_FAILED;
       }
       return result;
     }
@@ -480,7 +480,7 @@ namespace OpenCTIS4BLibrary {
     /// <returns></returns>
     public int AnswerCall(string callid) {
       log.Info($"AnswerCall '{callid}'...");
-      int result = -1;
+      int result = S4BConst.ERROR_UNHANDLED;
       MngdConv mc = null;
       if (string.IsNullOrEmpty(callid)) {
         mc = this.managedConversations.getFirstToAnswer();
@@ -497,31 +497,31 @@ namespace OpenCTIS4BLibrary {
           // completes in ModalityCallback, while Accept runs synchronously.
           if (mc.HasCallToBeRetrieved()) {
             log.Debug("Call is on-hold and has to be retrieved.");
-            object[] callState_ = { mc.Conversation.Modalities[ModalityTypes.AudioVideo], "RETRIEVE" };
+            object[] asyncState = { mc.Conversation.Modalities[ModalityTypes.AudioVideo], "RETRIEVE" };
             try {
-              avModality.BeginRetrieve(this.ModalityCallback, callState_);
-              result = 0;
+              avModality.BeginRetrieve(this.ModalityCallback, asyncState);
+              result = S4BConst.OK;
             } catch (Exception e) {
               log.Error($"Retrieving call {callid} failed.", e);
-              result = -161;
+              result = S4BConst.ERROR_RETRIEVE_FAILED;
             }
           } else {
             //Answer the call
             try {
               avModality.Accept();
-              result = 0;
+              result = S4BConst.OK;
             } catch (Exception e) {
               log.Error($"Answering call {callid} failed.",e);
-              result = -121;
+              result = S4BConst.ERROR_ANSWER_FAILED;
             }
           }
         } else {
           log.Warn($"Mananged Conv {callid} has no AV Call to be answered.");
-          result = -82;
+          result = S4BConst.ERROR_CALL_DOES_NOT_EXIST;
         }
       } else {
         log.Warn($"Mananged Conv {callid} can not be found and answered");
-        result = -81;
+        result = S4BConst.ERROR_CONV_DOES_NOT_EXIST;
       }
       return result;
     }
@@ -533,7 +533,7 @@ namespace OpenCTIS4BLibrary {
     /// <returns></returns>
     public int HoldCall(string callid) {
       log.Info($"HoldCall '{callid}'...");
-      int result = -1;
+      int result = S4BConst.ERROR_UNHANDLED;
       MngdConv mc = null;
       if (string.IsNullOrEmpty(callid)) {
         mc = this.managedConversations.getFirstToHold();
@@ -544,22 +544,22 @@ namespace OpenCTIS4BLibrary {
 
       if (mc != null) {
         // The Call / Conversation / Modality is there:
-        object[] callState_ = { mc.Conversation.Modalities[ModalityTypes.AudioVideo], "HOLD" };
+        object[] asyncState = { mc.Conversation.Modalities[ModalityTypes.AudioVideo], "HOLD" };
         if (mc.Conversation.Modalities[ModalityTypes.AudioVideo] != null) {
           try {
-            mc.Conversation.Modalities[ModalityTypes.AudioVideo].BeginHold(this.ModalityCallback, callState_);
-            result = 0;
+            mc.Conversation.Modalities[ModalityTypes.AudioVideo].BeginHold(this.ModalityCallback, asyncState);
+            result = S4BConst.OK;
           } catch (Exception e) {
             log.Error($"Holding call {callid} failed.",e);
-            result = -151;
+            result = S4BConst.ERROR_HOLD_FAILED;
           }
         } else {
           log.Warn($"Mananged Conv {callid} has no AV Call to be hold.");
-          result = -82;
+          result = S4BConst.ERROR_CALL_DOES_NOT_EXIST;
         }
       } else {
         log.Warn($"Mananged Conv {callid} can not be found and hold");
-        result = -81;
+        result = S4BConst.ERROR_CONV_DOES_NOT_EXIST;
       }
       return result;
     }
@@ -571,7 +571,7 @@ namespace OpenCTIS4BLibrary {
     /// <returns></returns>
     public int DropCall(string callid) {
       log.Info($"DropCall '{callid}'...");
-      int result = -1;
+      int result = S4BConst.ERROR_UNHANDLED;
       MngdConv mc = null;
       if (string.IsNullOrEmpty(callid)) {
         mc = this.managedConversations.getFirstToDrop();
@@ -582,23 +582,23 @@ namespace OpenCTIS4BLibrary {
 
       if (mc != null) {
         // The Call / Conversation / Modality is there:
-        object[] callState_ = { mc.Conversation.Modalities[ModalityTypes.AudioVideo], "DISCONNECT" };
+        object[] asyncState = { mc.Conversation.Modalities[ModalityTypes.AudioVideo], "DISCONNECT" };
         if (mc.Conversation.Modalities[ModalityTypes.AudioVideo] != null) {
           try {
-            mc.Conversation.Modalities[ModalityTypes.AudioVideo].BeginDisconnect(ModalityDisconnectReason.None, this.ModalityCallback, callState_);
-            result = 0;
+            mc.Conversation.Modalities[ModalityTypes.AudioVideo].BeginDisconnect(ModalityDisconnectReason.None, this.ModalityCallback, asyncState);
+            result = S4BConst.OK;
           }
           catch (Exception e) {
             log.Error($"Dropping call {callid} failed.",e);
-            result = -141;
+            result = S4BConst.ERROR_DROP_FAILED;
           }
         } else {
           log.Warn($"Mananged Conv {callid} has no AV Call to be dropped.");
-          result = -82;
+          result = S4BConst.ERROR_CALL_DOES_NOT_EXIST;
         }
       } else {
         log.Warn($"Mananged Conv {callid} can not be found and dropped");
-        result = -81;
+        result = S4BConst.ERROR_CONV_DOES_NOT_EXIST;
       }
       return result;
     }
@@ -611,7 +611,7 @@ namespace OpenCTIS4BLibrary {
     /// <returns></returns>
     public int TransferCall(string callid, string tel) {
       log.Info($"TransferCall '{callid}' to {tel}...");
-      int result = -1;
+      int result = S4BConst.ERROR_UNHANDLED;
       MngdConv mc = null; 
       if (string.IsNullOrEmpty(callid)) {
         mc = this.managedConversations.getFirstToTransfer();
@@ -623,21 +623,21 @@ namespace OpenCTIS4BLibrary {
       if (mc != null) {
         // The Call / Conversation / Modality is there:
         if (mc.Conversation.Modalities[ModalityTypes.AudioVideo] != null) {
-          object[] callState_ = { mc.Conversation.Modalities[ModalityTypes.AudioVideo], "TRANSFER"};
+          object[] asyncState = { mc.Conversation.Modalities[ModalityTypes.AudioVideo], "TRANSFER"};
           try {
-            ((AVModality)mc.Conversation.Modalities[ModalityTypes.AudioVideo]).BeginTransfer(this.lyncClient.ContactManager.GetContactByUri(tel), this.ModalityCallback, callState_);
-            result = 0;
+            ((AVModality)mc.Conversation.Modalities[ModalityTypes.AudioVideo]).BeginTransfer(this.lyncClient.ContactManager.GetContactByUri(tel), this.ModalityCallback, asyncState);
+            result = S4BConst.OK;
           } catch (Exception e) {
             log.Error($"Transferring call {callid} failed.",e);
-            result = -161;
+            result = S4BConst.ERROR_RETRIEVE_FAILED;
           }
         } else {
           log.Warn($"Mananged Conv {callid} has no AV Call to be transferred.");
-          result = -82;
+          result = S4BConst.ERROR_CALL_DOES_NOT_EXIST;
         }
       } else {
         log.Warn($"Mananged Conv {callid} can not be found and transferred");
-        result = -81;
+        result = S4BConst.ERROR_CONV_DOES_NOT_EXIST;
       }
       return result;
     }
@@ -660,7 +660,7 @@ namespace OpenCTIS4BLibrary {
     /// <param name="availcodeStr"></param>
     /// <returns></returns>
     public int SetAvailability(string availcodeStr) {
-      int result = -1;
+      int result = S4BConst.ERROR_UNHANDLED;
       try {
           int availcode;
           if (Int32.TryParse(availcodeStr, out availcode)) {
@@ -671,7 +671,7 @@ namespace OpenCTIS4BLibrary {
           try {
             this.lyncClient.Self.BeginPublishContactInformation(newAvailDict,
                 (ar) => { this.lyncClient.Self.EndPublishContactInformation(ar); }, null);
-            result = 0;
+            result = S4BConst.OK;
           } catch (System.Runtime.InteropServices.COMException COMexc) {
             log.Error(string.Format("COM exception at SetAvailability({0})",availcodeStr),COMexc);
             throw;
@@ -681,11 +681,11 @@ namespace OpenCTIS4BLibrary {
           }
         } else {
           log.Error(string.Format("The availability-code {0} is not a valid number and can not be used!", availcodeStr));
-          result = -181;
+          result = S4BConst.ERROR_INVALID_AVAILABILITY;
         }
       } catch (Exception e) {
         log.Error(string.Format("Error setting the availability to {0}", availcodeStr), e);
-        result = -180;
+        result = S4BConst.ERROR_SETAVAILABILITY_FAILED;
       }
       return result;
     }
