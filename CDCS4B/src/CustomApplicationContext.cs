@@ -48,12 +48,11 @@ namespace CDCS4B
         /// </summary>
         private bool ShowConfigForm()
         {
-            string oldapikey = Program.s4bBaseService.OCTIUser;
+            string oldOCTIUser = Program.s4bBaseService.OCTIUser;
             var configForm = new frmLoginData(Program.s4bBaseService);
             configForm.ShowDialog();
             configForm.Dispose();
-            bool changed = oldapikey != Program.s4bBaseService.OCTIUser;
-            return changed;
+            return oldOCTIUser != Program.s4bBaseService.OCTIUser;
         }
 
         private bool ShowVersionInfoForm()
@@ -203,7 +202,7 @@ namespace CDCS4B
             }
             catch (Exception ex)
             {
-                log.Error(string.Format("Error contacting support"), ex);
+                log.Error("Error contacting support", ex);
             }
         }
 

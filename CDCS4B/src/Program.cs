@@ -8,8 +8,6 @@ using System.Globalization;
 using S4BOCTILib.Domain.Services;
 using System.Reflection;
 using System.Diagnostics;
-using S4BOCTILib.Domain.Aggregates;
-using OpenCTILibrary.Domain.Aggregates;
 
 namespace CDCS4B
 {
@@ -26,11 +24,11 @@ namespace CDCS4B
             {
                 // The "Global\" prefix makes the name visible across sessions. Domain and user
                 // name in the name allow one instance per account.
-                String octiMutexId = String.Format(CultureInfo.InvariantCulture, "Global\\CDCS4B~{0}~{1}~08F50D73-6A43-464E-BA26-1F48C76DEF9E", (object)Environment.UserDomainName, (object)Environment.UserName);
-                bool flag;
-                Mutex m_Mutex = new Mutex(true, octiMutexId, out flag);
+                String octiMutexId = String.Format(CultureInfo.InvariantCulture, "Global\\CDCS4B~{0}~{1}~08F50D73-6A43-464E-BA26-1F48C76DEF9E", Environment.UserDomainName, Environment.UserName);
+                bool mutexCreated;
+                Mutex mutex = new Mutex(true, octiMutexId, out mutexCreated);
                 // A second instance prints a message and leaves Main without showing a tray icon.
-                if (!flag)
+                if (!mutexCreated)
                 {
                     Console.WriteLine("CDCS4B is already running");
                 }
@@ -52,14 +50,11 @@ namespace CDCS4B
                         if (appender is log4net.Appender.FileAppender)
                         {
                             var fap = (log4net.Appender.FileAppender)appender;
-                            string s = "";
 
                             var pers = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
                             System.IO.FileInfo fi = new System.IO.FileInfo(fap.File);
 
-                            s = String.Format(Path.Combine(pers, "CTI Data Connector - S4B Link\\logs") + "\\{0}", fi.Name);
-
-                            fap.File = s;
+                            fap.File = String.Format(Path.Combine(pers, "CTI Data Connector - S4B Link\\logs") + "\\{0}", fi.Name);
                             fap.ActivateOptions();
                             break;
                         }
@@ -80,7 +75,7 @@ namespace CDCS4B
                     Application.SetCompatibleTextRenderingDefault(false);
 
                     if (s4bBaseService == null)
-                        s4bBaseService = new S4BBaseService(strVersion, (EndedCalls)null, (DialedNumbers)null, (SwitchedCallIds)null);
+                        s4bBaseService = new S4BBaseService(strVersion, null, null, null);
 
                     // Without these settings the app stops here. The catch below shows the message
                     // in a dialog.
@@ -91,13 +86,13 @@ namespace CDCS4B
 
                     Application.Run(new CustomApplicationContext());
                     // Keeps the mutex, and so the single-instance check, alive while the tray runs.
-                    GC.KeepAlive(m_Mutex);
+                    GC.KeepAlive(mutex);
 
                     if (restart)
                     {
                         // Starts a fresh copy of this exe after the tray loop has ended. The mutex is
                         // released first, so that the copy does not find it taken.
-                        m_Mutex.ReleaseMutex();
+                        mutex.ReleaseMutex();
                         System.Diagnostics.Process.Start(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName);
                     }
                 }

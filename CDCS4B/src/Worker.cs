@@ -133,8 +133,7 @@ namespace CDCS4B
 
         private static string getCDCS4BPath()
         {
-            String cdcs4bpath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            return cdcs4bpath;
+            return Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
         }
 
         /// <summary>
@@ -147,7 +146,6 @@ namespace CDCS4B
             try
             {
                 Worker.sCDCS4BBaseRegPath = (string)Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Mirage\Profiles", "CDCs4b", null);
-                string.IsNullOrEmpty(Worker.sCDCS4BBaseRegPath);
                 success = true;
             }
             catch (Exception)

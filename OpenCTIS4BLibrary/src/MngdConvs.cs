@@ -302,10 +302,8 @@ namespace OpenCTIS4BLibrary
             {
                 if (mc.id == callid)
                 {
-                    {
-                        conv = mc;
-                        break;
-                    }
+                    conv = mc;
+                    break;
                 }
             }
             return conv;

@@ -43,13 +43,11 @@ namespace S4BOCTI
           if (ap is log4net.Appender.FileAppender)
           {
             log4net.Appender.FileAppender fap = (log4net.Appender.FileAppender)ap;
-            string logFilename = "";
             string myDocs = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
             System.IO.FileInfo fi = new System.IO.FileInfo(fap.File);
             // Only the file name is kept, so a configured file logs\S4BOCTI.log becomes
             // <Documents>\CTI Data Connector - S4B Link\logs\S4BOCTI.log.
-            logFilename = string.Format(System.IO.Path.Combine(myDocs, @"CTI Data Connector - S4B Link\logs") + @"\{0}", fi.Name);
-            fap.File = logFilename;
+            fap.File = string.Format(System.IO.Path.Combine(myDocs, @"CTI Data Connector - S4B Link\logs") + @"\{0}", fi.Name);
             fap.ActivateOptions();
             break;
           }

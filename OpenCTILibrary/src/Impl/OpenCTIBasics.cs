@@ -71,9 +71,8 @@ namespace OpenCTILibrary.Impl
         /// </summary>
         public static string CreateCallId()
         {
-            string callId = string.Empty;
             // Random.Next excludes the upper bound, so results run from 10000000 to 99999998.
-            callId = _random.Next(10000000, 99999999).ToString();
+            string callId = _random.Next(10000000, 99999999).ToString();
             if (!_usedCallIDs.Contains(callId))
             {
                 _usedCallIDs.Add(callId);

@@ -140,10 +140,6 @@ namespace OpenCTILibrary.Impl
                         Value = serializer.ConvertToType<string>(dictionary["Value"])
                     };
                 }
-                else
-                {
-                    string foo = type.ToString();
-                }
             }
             // Supported types without a branch of their own, such as OpenCTISettings, come back as
             // null.
